@@ -17,9 +17,9 @@ namespace DorvoRia.SolidWorksLink {
                 ModelDoc2 d = doc as ModelDoc2;
                 if (d != null) {
                     int t = d.GetType();
-                    if (t == (int)swDocumentTypes.swDocPART) return "Part";
-                    if (t == (int)swDocumentTypes.swDocASSEMBLY) return "Assembly";
-                    if (t == (int)swDocumentTypes.swDocDRAWING) return "Drawing";
+                    if (t == (int)swDocumentTypes_e.swDocPART) return "Part";
+                    if (t == (int)swDocumentTypes_e.swDocASSEMBLY) return "Assembly";
+                    if (t == (int)swDocumentTypes_e.swDocDRAWING) return "Drawing";
                 }
             } catch { }
             return "";
@@ -196,7 +196,7 @@ namespace DorvoRia.SolidWorksLink {
                     var di = new DocInfo();
                     dynamic dx = dd;
                     try { di.Name = Convert.ToString(dx.GetTitle()); } catch { }
-                    try { if ((int)dx.GetType() != (int)swDocumentTypes.swDocPART) continue; } catch { continue; }
+                    try { if ((int)dx.GetType() != (int)swDocumentTypes_e.swDocPART) continue; } catch { continue; }
                     di.Props = ReadProps(dx);
                     di.Material = DorvoRia.Core.AppState.GetProp(di.Props, new[] { "Material", "材料", "材质" });
                     if (di.Material == "") { di.Material = ReadMaterial(dx); }

@@ -81,6 +81,17 @@ namespace DorvoRia.SolidWorksLink
             }
         }
 
+        public bool ConnectToSW(object ThisSW, int Cookie)
+        {
+            mSwApp = (ISldWorks)ThisSW;
+            mCookie = Cookie;
+            AppState.Host = new SolidWorksHost(mSwApp);
+            mSwEvents = (DSldWorksEvents_Event)mSwApp;
+            mSwEvents.ActiveDocChangeNotify += OnActiveDocChange;
+            EnsureAll();
+            return true;
+        }
+
         public bool DisconnectFromSW()
         {
             Log("DisconnectFromSW 被调用!");
