@@ -49,6 +49,30 @@ namespace DorvoRia.SolidWorksLink
             };
         }
 
+        // ========== COM 注册（regasm 调用） ==========
+
+        [ComRegisterFunction]
+        public static void RegisterFunction(Type t)
+        {
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\SolidWorks\Addins\" + AddinClsid))
+            {
+                key.SetValue(null, 1);
+                key.SetValue("Title", Title);
+                key.SetValue("Description", "零件、装配、工程图检查与标准件查询");
+            }
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\SolidWorks\AddInsStartup\" + AddinClsid))
+            {
+                key.SetValue(null, 1);
+            }
+        }
+
+        [ComUnregisterFunction]
+        public static void UnregisterFunction(Type t)
+        {
+            Registry.LocalMachine.DeleteSubKey(@"SOFTWARE\SolidWorks\Addins\" + AddinClsid, false);
+            Registry.CurrentUser.DeleteSubKey(@"Software\SolidWorks\AddInsStartup\" + AddinClsid, false);
+        }
+
         // ========== 回调 ==========
 
         private int OnActiveDocChange()
