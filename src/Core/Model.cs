@@ -33,9 +33,15 @@ namespace DorvoRia.Core {
     public class SheetInfo { public string Name = ""; public int ViewCount; public List<string> NotesTexts = new List<string>(); }
     public class DocInfo { public string Name = "", Material = ""; public Dictionary<string, string> Props = new Dictionary<string, string>(); }
 
-    /// <summary>全局状态：插件连接时设的宿主。</summary>
+    /// <summary>检查项：级别（错误/警告）、类别、说明</summary>
+    public class CheckItem { public string Level, Category, Message; }
+
+    /// <summary>全局状态：插件连接时设的宿主，和最近一次检查的结果（供导出报告）。</summary>
     public static class AppState {
         public static ICadHost Host;
+        public static string LastCheck = "";
+        public static DocSnapshot LastDoc;
+        public static List<CheckItem> LastItems;
 
         /// <summary>按名称顺序取第一个非空属性值（去空白），都没有时为 ""</summary>
         public static string GetProp(Dictionary<string, string> props, string[] names) {
