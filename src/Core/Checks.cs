@@ -6,17 +6,13 @@ using System.Text;
 using System.Windows.Forms;
 
 namespace DorvoRia.Core {
-    /// <summary>九个按钮的命令。弹窗之前的部分（Run、Export）不开窗口，可直接调用。</summary>
-    public static class Checks {
+    /// <summary>九个按钮的命令（四项标准查询在 Queries.cs）。弹窗之前的部分（Run、Export）不开窗口，可直接调用。</summary>
+    public static partial class Checks {
         public static void PartCheck() { MessageBox.Show(Run("Part"), "零件检查"); }
         public static void AssemblyCheck() { MessageBox.Show(Run("Assembly"), "装配检查"); }
         public static void DrawingCheck() { MessageBox.Show(Run("Drawing"), "工程图检查"); }
         public static void ExportReport() { MessageBox.Show(Export(), "导出报告"); }
         public static void Help() { MessageBox.Show(HelpText, "使用说明"); }
-        public static void CirclipQuery() { }
-        public static void KeywayQuery() { }
-        public static void OringQuery() { }
-        public static void BearingRingQuery() { }
 
         private static readonly string[] Gmp = { "304", "316", "PTFE", "PEEK" }, Seal = { "EPDM", "FKM", "硅橡胶", "PTFE" };
 
