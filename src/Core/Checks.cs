@@ -70,7 +70,7 @@ namespace DorvoRia.Core {
         public static string Export() {
             if (AppState.LastItems == null) return "请先执行检查";
             DocSnapshot s = AppState.LastDoc;
-            string dir = s.Folder != "" && Directory.Exists(s.Folder) ? s.Folder : Path.GetTempPath();
+            string dir = Directory.Exists(s.Folder) ? s.Folder : Path.GetTempPath();
             string path = Path.Combine(dir, Path.GetFileNameWithoutExtension(s.DisplayName) + "_检查报告.csv");
             var csv = new StringBuilder(Row(AppState.LastCheck, s.DisplayName) + "级别,类别,说明\r\n");
             foreach (CheckItem i in AppState.LastItems) csv.Append(Row(i.Level, i.Category, i.Message));
