@@ -75,8 +75,9 @@ namespace DorvoRia.Core {
             var csv = new StringBuilder(Row(AppState.LastCheck, s.DisplayName) + "级别,类别,说明\r\n");
             foreach (CheckItem i in AppState.LastItems) csv.Append(Row(i.Level, i.Category, i.Message));
             File.WriteAllText(path, csv.ToString(), new UTF8Encoding(true));
-            AppState.Host.SetStatusText("报告已导出: " + path);
-            return "报告已导出: " + path;
+            string done = "报告已导出: " + path;
+            AppState.Host.SetStatusText(done);
+            return done;
         }
 
         private static string Row(params string[] fields) { return string.Join(",", fields.Select(f => "\"" + f.Replace("\"", "\"\"") + "\"")) + "\r\n"; }

@@ -53,8 +53,9 @@ namespace SolidWorks.Interop.sldworks {
 
         /// <summary>像按下按钮一样，按回调名（或命令名）反射调用回调对象的公共方法</summary>
         public bool Click(string name) {
-            int i = Group == null ? -1 : Group.Callbacks.IndexOf(name);
-            if (i < 0 && Group != null) i = Group.Names.IndexOf(name);
+            if (Group == null) return false;
+            int i = Group.Callbacks.IndexOf(name);
+            if (i < 0) i = Group.Names.IndexOf(name);
             if (i < 0) return false;
             Console.WriteLine("[SW] 点击 " + Group.Names[i]);
             Callback.GetType().GetMethod(Group.Callbacks[i]).Invoke(Callback, null);
