@@ -35,6 +35,9 @@ public class StartTests {
         Assert.True(app.Tabs[0].Active);
         addin.DisconnectFromSW();
         Assert.Null(app.Group);
+        app.Tabs[0].Active = false;
+        Open(app, "Type Part");
+        Assert.False(app.Tabs[0].Active);
     }
 
     [Fact]

@@ -39,7 +39,7 @@ namespace DorvoRia.SolidWorksLink {
                 double[] axis = new double[3];
                 double[] loc = new double[3];
                 double diaM = 0;
-                obj.IGetCylinderParams(axis, loc, out diaM);
+                obj.GetSurface().IGetCylinderParams(axis, loc, out diaM);
                 if (diaM > 0) return diaM * 2 * 1000.0;
             } catch { }
             return 0;
@@ -90,7 +90,7 @@ namespace DorvoRia.SolidWorksLink {
                 string cfg = "";
                 try { cfg = Convert.ToString(d.ConfigurationManager.ActiveConfiguration.Name); } catch { }
                 string db = "";
-                if (((bool)d.GetMaterialPropertyName2(cfg, out db))) { return db ?? ""; }
+                return (string)d.GetMaterialPropertyName2(cfg, out db) ?? "";
             } catch { }
             return "";
         }
@@ -130,7 +130,7 @@ namespace DorvoRia.SolidWorksLink {
             try {
                 object comps2 = d.GetComponents(false);
                 object i1 = null; object i2 = null;
-                d.ToolsCheckInterference2(0, comps2, true, out i1, out i2);
+                d.ToolsCheckInterference2(ai.TopLevelCount, comps2, true, out i1, out i2);
                 if (i1 is object[]) {
                     int k = ((object[])i1).Length;
                     if (k > 0) {
@@ -175,7 +175,7 @@ namespace DorvoRia.SolidWorksLink {
                     var sh = new SheetInfo { Name = n };
                     try {
                         d.ActivateSheet(n);
-                        object vs = d.GetViews();
+                        object vs = d.GetCurrentSheet().GetViews();
                         if (vs is object[]) {
                             sh.ViewCount = ((object[])vs).Length;
                             foreach (var v in (object[])vs) {

@@ -119,6 +119,7 @@ namespace DorvoRia.SolidWorksLink
         public bool DisconnectFromSW()
         {
             Log("DisconnectFromSW 被调用!");
+            mSwEvents.ActiveDocChangeNotify -= OnActiveDocChange;
             try
             {
                 ICommandManager cmdMgr = mSwApp.GetCommandManager(mCookie);

@@ -141,7 +141,7 @@ namespace SolidWorks.Interop.sldworks {
         public SwDoc ConfigurationManager { get { return this; } }
         public SwDoc ActiveConfiguration { get { return this; } }
         public string Name { get { return "默认"; } }
-        public bool GetMaterialPropertyName2(string config, out string material) { material = Material; return Material != ""; }
+        public string GetMaterialPropertyName2(string config, out string database) { database = ""; return Material; }
         public SwDoc FeatureManager { get { return this; } }
         public SwFeature GetFirstFeature() {
             SwFeature f = null;
@@ -149,9 +149,9 @@ namespace SolidWorks.Interop.sldworks {
             return f;
         }
         public object GetComponents(bool topLevelOnly) { return Components.ToArray(); }
-        /// <summary>包围盒相交的每对零部件：第一个放 a，第二个放 b</summary>
+        /// <summary>前 count 个零部件中包围盒相交的每对：第一个放 a，第二个放 b</summary>
         public void ToolsCheckInterference2(int count, object comps, bool coincidentIsInterference, out object a, out object b) {
-            var c = (SwComponent[])comps; var la = new List<object>(); var lb = new List<object>();
+            var c = ((SwComponent[])comps).Take(count).ToArray(); var la = new List<object>(); var lb = new List<object>();
             for (int i = 0; i < c.Length; i++)
                 for (int j = i + 1; j < c.Length; j++)
                     if (Enumerable.Range(0, 3).All(k => c[i].Box[k] < c[j].Box[k + 3] && c[j].Box[k] < c[i].Box[k + 3])) { la.Add(c[i]); lb.Add(c[j]); }
@@ -159,7 +159,7 @@ namespace SolidWorks.Interop.sldworks {
         }
         public object GetSheetNames() { return Sheets.Select(s => s.Name).ToArray(); }
         public bool ActivateSheet(string name) { mSheet = Sheets.Find(s => s.Name == name); return mSheet != null; }
-        public object GetViews() { return mSheet == null ? null : mSheet.Views.ToArray(); }
+        public SwSheet GetCurrentSheet() { return mSheet; }
         public SwDoc ISelectionManager { get { return this; } }
         public object GetSelectedObject6(int index, int mark) { return Selected; }
         public object GetCommandTabs() { return App.Tabs.Where(t => t.DocType == Type).Select(t => t.Name).ToArray(); }
@@ -174,9 +174,10 @@ namespace SolidWorks.Interop.sldworks {
         public SwFeature GetDefinition() { return this; }
         public SwFeature GetNextFeature() { return Next; }
     }
-    public class SwFace { public double Radius; public void IGetCylinderParams(double[] axis, double[] origin, out double radius) { radius = Radius; } }
+    public class SwFace { public double Radius; public SwSurface GetSurface() { return new SwSurface { Radius = Radius }; } }
+    public class SwSurface { public double Radius; public void IGetCylinderParams(double[] axis, double[] origin, out double radius) { radius = Radius; } }
     public class SwComponent { public string Name2; public double[] Box; public object GetChildren() { return null; } }
-    public class SwSheet { public string Name; public List<SwView> Views = new List<SwView>(); }
+    public class SwSheet { public string Name; public List<SwView> Views = new List<SwView>(); public object GetViews() { return Views.ToArray(); } }
     public class SwView { public SwNote[] Notes; public object GetNotes() { return Notes; } }
     public class SwNote { public string Text; public string GetText() { return Text; } }
 }
