@@ -205,8 +205,8 @@ namespace DorvoRia.SolidWorksLink
                                         try
                                         {
                                             dynamic b = box;
-                                            object typeObj = null, findObj = null;
-                                            if (b.GetCommands(out typeObj, out findObj) > 0) hasOurCmds = true;
+                                            object idsObj = null, stylesObj = null;
+                                            if (b.GetCommands(out idsObj, out stylesObj) > 0) hasOurCmds = true;
                                         }
                                         catch { }
                                     }
@@ -227,7 +227,7 @@ namespace DorvoRia.SolidWorksLink
                                     textDisplayStyles[i2] = (int)swCommandTabButtonTextDisplayStyle_e.swCommandTabButton_TextHorizontal;
                                 }
                                 cmdBox.AddCommands(cmdIDs, textDisplayStyles);
-                                Log("docType=" + docType + " AddCommands 9 个");
+                                Log("docType=" + docType + " AddCommands " + cmdIDs.Length + " 个");
                             }
                         }
                     }
@@ -241,7 +241,7 @@ namespace DorvoRia.SolidWorksLink
         {
             try
             {
-                ModelDoc2 active = (ModelDoc2)mSwApp.IActiveDoc2;
+                ModelDoc2 active = mSwApp.IActiveDoc2;
                 if (active == null) { Log("MakeTabVisible: 无文档"); return; }
                 ModelDocExtension ext = active.Extension;
                 if (ext == null) return;
@@ -259,10 +259,10 @@ namespace DorvoRia.SolidWorksLink
                             try
                             {
                                 ICommandManager cmdMgr = mSwApp.GetCommandManager(mCookie);
-                                dynamic tab23r = cmdMgr.GetCommandTab((int)swDocumentTypes_e.swDocPART, Title);
-                                if (tab23r != null)
+                                dynamic tab = cmdMgr.GetCommandTab((int)swDocumentTypes_e.swDocPART, Title);
+                                if (tab != null)
                                 {
-                                    tab23r.Active = true;
+                                    tab.Active = true;
                                     Log("tab.Active=true");
                                 }
                                 else
