@@ -38,9 +38,9 @@ namespace DorvoRia.SolidWorksLink {
                 if (obj == null) return 0;
                 double[] axis = new double[3];
                 double[] loc = new double[3];
-                double diaM = 0;
-                obj.GetSurface().IGetCylinderParams(axis, loc, out diaM);
-                if (diaM > 0) return diaM * 2 * 1000.0;
+                double radiusM = 0;
+                obj.GetSurface().IGetCylinderParams(axis, loc, out radiusM);
+                if (radiusM > 0) return radiusM * 2 * 1000.0;
             } catch { }
             return 0;
         }
@@ -138,10 +138,10 @@ namespace DorvoRia.SolidWorksLink {
                         for (int ii = 0; ii < k && ii < 50; ii++) {
                             var pr = new InterferencePair();
                             try {
-                                dynamic fa = ((object[])i1)[ii]; dynamic fc = null;
-                                if (i2 is object[] && ii < ((object[])i2).Length) fc = ((object[])i2)[ii];
-                                try { pr.Name1 = Convert.ToString(fa.Name2); } catch { }
-                                try { pr.Name2 = Convert.ToString(fc.Name2); } catch { }
+                                dynamic comp1 = ((object[])i1)[ii]; dynamic comp2 = null;
+                                if (i2 is object[] && ii < ((object[])i2).Length) comp2 = ((object[])i2)[ii];
+                                try { pr.Name1 = Convert.ToString(comp1.Name2); } catch { }
+                                try { pr.Name2 = Convert.ToString(comp2.Name2); } catch { }
                                 ai.Interferences.Add(pr);
                             } catch { }
                         }
@@ -166,10 +166,10 @@ namespace DorvoRia.SolidWorksLink {
 
         private void ReadDrawingInfo(dynamic d, DocSnapshot snap) {
             try {
-                object oo = d.GetSheetNames();
+                object sheetNames = d.GetSheetNames();
                 string[] names = null;
-                if (oo is string[]) names = (string[])oo;
-                if (oo is object[]) names = Array.ConvertAll<object, string>((object[])oo, o => Convert.ToString(o));
+                if (sheetNames is string[]) names = (string[])sheetNames;
+                if (sheetNames is object[]) names = Array.ConvertAll<object, string>((object[])sheetNames, o => Convert.ToString(o));
                 if (names == null || names.Length == 0) return;
                 foreach (string n in names) {
                     var sh = new SheetInfo { Name = n };
@@ -178,8 +178,8 @@ namespace DorvoRia.SolidWorksLink {
                         object vs = d.GetCurrentSheet().GetViews();
                         if (vs is object[]) {
                             sh.ViewCount = ((object[])vs).Length;
-                            foreach (var v in (object[])vs) {
-                                try { dynamic vv = v; dynamic notes = vv.GetNotes(); if (notes is object[]) { foreach (var no in (object[])notes) { try { dynamic nn = no; sh.NotesTexts.Add(Convert.ToString(nn.GetText())); } catch { } } } } catch { }
+                            foreach (dynamic view in (object[])vs) {
+                                try { dynamic notes = view.GetNotes(); if (notes is object[]) { foreach (dynamic note in (object[])notes) { try { sh.NotesTexts.Add(Convert.ToString(note.GetText())); } catch { } } } } catch { }
                             }
                         }
                     } catch { }
@@ -190,16 +190,15 @@ namespace DorvoRia.SolidWorksLink {
 
         private void ReadOpenDocs(DocSnapshot snap) {
             try {
-                object oo = mSwApp.GetDocuments();
-                if (!(oo is object[])) return;
-                foreach (object dd in (object[])oo) {
+                object docs = mSwApp.GetDocuments();
+                if (!(docs is object[])) return;
+                foreach (dynamic doc in (object[])docs) {
                     var di = new DocInfo();
-                    dynamic dx = dd;
-                    try { di.Name = Convert.ToString(dx.GetTitle()); } catch { }
-                    try { if ((int)dx.GetType() != (int)swDocumentTypes_e.swDocPART) continue; } catch { continue; }
-                    di.Props = ReadProps(dx);
-                    di.Material = DorvoRia.Core.AppState.GetProp(di.Props, new[] { "Material", "材料", "材质" });
-                    if (di.Material == "") { di.Material = ReadMaterial(dx); }
+                    try { di.Name = Convert.ToString(doc.GetTitle()); } catch { }
+                    try { if ((int)doc.GetType() != (int)swDocumentTypes_e.swDocPART) continue; } catch { continue; }
+                    di.Props = ReadProps(doc);
+                    di.Material = AppState.GetProp(di.Props, new[] { "Material", "材料", "材质" });
+                    if (di.Material == "") { di.Material = ReadMaterial(doc); }
                     snap.OpenDocs.Add(di);
                 }
             } catch { }
